@@ -42,8 +42,8 @@ public class SmsToolsGateway : SmsProviderGateway<Config>
         request.Headers.Add("X-Client-Id", this.CurrentConfig.ClientID!);
         request.Headers.Add("X-Client-Secret", this.CurrentConfig.ClientSecret!);
 
-        // The send is synchronous and its status code is never checked.
-        using var resp_stream = Client.Send(request).Content.ReadAsStream();
+        // The send is synchronous; an error status throws HttpRequestException.
+        using var resp_stream = Client.Send(request).EnsureSuccessStatusCode().Content.ReadAsStream();
         using var reader = new StreamReader(resp_stream);
         // The reply body is read to the end and discarded.
         _ = reader.ReadToEnd();

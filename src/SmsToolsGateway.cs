@@ -1,6 +1,7 @@
 using ACL.Data.Json;
 using ACL.Net;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 using System;
 using System.Diagnostics;
@@ -37,7 +38,7 @@ namespace GarreMex.SMS.SmsTools
                 Sender: CurrentConfig.Sender
                 );
 
-            String JsonContent = JsonConvert.SerializeObject(Content);
+            String JsonContent = JsonConvert.SerializeObject(Content, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
             HttpRequestMessage request = new(HttpMethod.Post, "https://api.smsgatewayapi.com/v1/message/send");
             request.Content = new StringContent(JsonContent, Encoding.UTF8);
@@ -48,7 +49,7 @@ namespace GarreMex.SMS.SmsTools
             request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json") { CharSet = "utf-8" };
 
             // This blocks until the reply arrives. The body is logged whatever the status code,
-            // and nothing is reported back to the caller.
+            // and an error status then throws HttpRequestException.
             var response = Client.Send(request);
             using (Stream stream = response.Content.ReadAsStream())
             using (StreamReader reader = new(stream))
@@ -56,6 +57,7 @@ namespace GarreMex.SMS.SmsTools
                 string res = reader.ReadToEnd();
                 Debug.WriteLine($"{Name} response from sending request: {res}");
             }
+            response.EnsureSuccessStatusCode();
         }
 
         /// <summary>

@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
-"""Stand-in for the SmsTools provider's API (https://api.smsgatewayapi.com), which can't be reached here.
+"""Stand-in for the SmsTools provider's API, which can't be reached here.
 
 Usage: smsgatewayapi.py COMMAND... -- runs COMMAND with HTTPS_PROXY pointing at this stand-in, which
-answers CONNECT api.smsgatewayapi.com:443 with TLS under a self-signed certificate (SSL_CERT_FILE) and
+answers CONNECT HOST:443 with TLS under a self-signed certificate (SSL_CERT_FILE) and
 appends each message it is sent to the file in SMS_OUTBOX as one JSON line; exits with COMMAND's status."""
 import http.server, json, os, ssl, subprocess, sys, tempfile, threading
 

@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using ACL.Net;
 using GarreMex.SMS.SmsTools;
 using Newtonsoft.Json.Linq;
@@ -11,11 +12,11 @@ namespace GarreMex.SMS.SmsTools.Tests;
 
 public class SmsToolsGatewayTests
 {
-    private static JObject Send(string overrideRecipient, string recipient, string message)
+    private static JObject Send(string overrideRecipient, string recipient, string message, string clientId = "id")
     {
         Environment.SetEnvironmentVariable("SMS_TOOLS_CONFIG", new JObject
         {
-            ["ClientID"] = "id", ["ClientSecret"] = "secret", ["Sender"] = "GarreMex",
+            ["ClientID"] = clientId, ["ClientSecret"] = "secret", ["Sender"] = "GarreMex",
             ["OverrideRecipient"] = overrideRecipient, ["IsActive"] = true
         }.ToString());
         var outbox = Environment.GetEnvironmentVariable("SMS_OUTBOX");
@@ -25,13 +26,14 @@ public class SmsToolsGatewayTests
     }
 
     [Fact]
-    public void SendsTheMessageToTheProvider()
+    public void SendsTheMessageToTheProviderAndThrowsWhenRejected()
     {
         var sent = Send(null, "+5215512345678", "¡Hola, señor! ¿Cómo está?");
         Assert.Equal("id", (string)sent["clientId"]);
         Assert.Equal("+5215512345678", (string)sent["to"]);
         Assert.Equal("GarreMex", (string)sent["sender"]);
         Assert.Equal("¡Hola, señor! ¿Cómo está?", (string)sent["message"]);
+        Assert.Throws<HttpRequestException>(() => Send(null, "+5215512345678", "Hola", ""));
     }
 
     [Theory]
