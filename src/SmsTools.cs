@@ -39,8 +39,8 @@ public class SmsToolsGateway : SmsProviderGateway<Config>
 
         var request = new HttpRequestMessage(HttpMethod.Post, "https://api.smsgatewayapi.com/v1/message/send");
         request.Content = new StringContent(content, System.Text.Encoding.UTF8, "application/json");
-        request.Headers.Add("X-Client-Id", this.CurrentConfig.ClientID!);
-        request.Headers.Add("X-Client-Secret", this.CurrentConfig.ClientSecret!);
+        request.Headers.Add("X-Client-Id", this.CurrentConfig.ClientID);
+        request.Headers.Add("X-Client-Secret", this.CurrentConfig.ClientSecret);
 
         // The send is synchronous; an error status throws HttpRequestException.
         using var resp_stream = Client.Send(request).EnsureSuccessStatusCode().Content.ReadAsStream();
