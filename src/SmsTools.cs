@@ -43,8 +43,8 @@ public class SmsToolsGateway : SmsProviderGateway<Config>
         request.Headers.Add("X-Client-Secret", this.CurrentConfig.ClientSecret);
 
         // The send is synchronous; an error status throws HttpRequestException.
-        using var resp_stream = Client.Send(request).EnsureSuccessStatusCode().Content.ReadAsStream();
-        using var reader = new StreamReader(resp_stream);
+        using var responseStream = Client.Send(request).EnsureSuccessStatusCode().Content.ReadAsStream();
+        using var reader = new StreamReader(responseStream);
         // The reply body is read to the end and discarded.
         _ = reader.ReadToEnd();
     }
